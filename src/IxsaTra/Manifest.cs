@@ -17,7 +17,7 @@ namespace IxsaTra
     {
 
         private readonly string directorypath;
-        private readonly string manipath = Directory.GetCurrentDirectory() + "\\manifest.galmeno";
+        private readonly string manipath = Directory.GetCurrentDirectory() + "/manifest.galmeno";
         private List<LocalFile> locafilesManifest = new List<LocalFile>();
         private List<LocalFile> locafilesCurrent = new List<LocalFile>();
         private List<GitFile> gitfiles = new List<GitFile>();

@@ -18,14 +18,14 @@ namespace IxsaTra
         [STAThread]
         static void Main()
         {
-            if (!Directory.Exists(Directory.GetCurrentDirectory() + "\\app\\"))
+            if (!Directory.Exists(Directory.GetCurrentDirectory() + "/app/"))
             {
-                Directory.CreateDirectory(Directory.GetCurrentDirectory() + "\\app\\");
+                Directory.CreateDirectory(Directory.GetCurrentDirectory() + "/app/");
             }
 
             List<string> ignore = new List<string>();
             ignore.Add(".galmeno");
-            var manifest = new Manifest(Directory.GetCurrentDirectory() + "\\app\\", "example-user", "GalmenoAPP", "app");
+            var manifest = new Manifest(Directory.GetCurrentDirectory() + "/app/", "example-user", "GalmenoAPP", "app");
             int u = manifest.Check(ignore.ToArray());
             if (u > 0)
             {
@@ -35,7 +35,7 @@ namespace IxsaTra
 
             Console.WriteLine("DONE");
 
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Directory.GetCurrentDirectory() + "\\app\\Galmeno2.exe", "-app-IxsaTra"));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Directory.GetCurrentDirectory() + "/app/Galmeno2.exe", "-app-IxsaTra"));
         }
     }
 }
