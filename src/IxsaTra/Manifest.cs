@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-using System.IO;
-
 using NiloxUniversalLib.GitHub;
 using NiloxUniversalLib.Logging;
 using NiloxUniversalLib.FIleManipulation;
