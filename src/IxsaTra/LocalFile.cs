@@ -36,7 +36,7 @@ namespace IxsaTra
             loadInfo();
 
         }
-        public void setGitFille(GitFile gitFile)
+        public void setGitFile(GitFile gitFile)
         {
             git = gitFile;
         }

@@ -16,8 +16,8 @@ namespace IxsaTra
 
         private readonly string directorypath;
         private readonly string manipath = Directory.GetCurrentDirectory() + "/manifest.galmeno";
-        private List<LocalFile> locafilesManifest = new List<LocalFile>();
-        private List<LocalFile> locafilesCurrent = new List<LocalFile>();
+        private List<LocalFile> localfilesManifest = new List<LocalFile>();
+        private List<LocalFile> localfilesCurrent = new List<LocalFile>();
         private List<GitFile> gitfiles = new List<GitFile>();
 
         public List<GitFile> fetch = new List<GitFile>();
@@ -27,12 +27,12 @@ namespace IxsaTra
         public Manifest(string directory, string githubusername, string repository, string path)
         {
             this.directorypath = directory;
-            locafilesManifest = loadManifest();
-            if (locafilesManifest != null)
-                locafilesManifest = locafilesManifest.OrderBy(f => f.name).ToList();
+            localfilesManifest = loadManifest();
+            if (localfilesManifest != null)
+                localfilesManifest = localfilesManifest.OrderBy(f => f.name).ToList();
 
-            locafilesCurrent = getLocalFiles();
-            locafilesCurrent = locafilesCurrent.OrderBy(f => f.name).ToList();
+            localfilesCurrent = getLocalFiles();
+            localfilesCurrent = localfilesCurrent.OrderBy(f => f.name).ToList();
 
             gitfiles = getGitFiles(githubusername, repository, path);
             gitfiles = gitfiles.OrderBy(f => f.name).ToList();
@@ -43,7 +43,7 @@ namespace IxsaTra
         public int Check(string[] ignore)
         {
             int up = 0;
-            if (locafilesCurrent.Count != gitfiles.Count)
+            if (localfilesCurrent.Count != gitfiles.Count)
             {
 
 
@@ -51,13 +51,13 @@ namespace IxsaTra
                 //has fetches
                 foreach (GitFile g in gitfiles)
                 {
-                    if (locafilesCurrent.Where(f => f.name == g.name).ToList().Count == 0)
+                    if (localfilesCurrent.Where(f => f.name == g.name).ToList().Count == 0)
                     {
                         fetch.Add(g);
                     }
                 }
 
-                foreach (LocalFile g in locafilesCurrent)
+                foreach (LocalFile g in localfilesCurrent)
                 {
                     if (gitfiles.Where(f => f.name == g.name) == null)
                     {
@@ -77,13 +77,13 @@ namespace IxsaTra
              */
 
             LocalFile local = null;
-            if (locafilesManifest != null)
+            if (localfilesManifest != null)
             {
                 foreach (GitFile g in gitfiles)
                 {
                     local = null;
 
-                    foreach (LocalFile l in locafilesManifest)
+                    foreach (LocalFile l in localfilesManifest)
                     {
                         if (g.name == l.name)
                         {
@@ -114,7 +114,7 @@ namespace IxsaTra
              * 
              */
 
-            foreach (LocalFile lf in locafilesCurrent)
+            foreach (LocalFile lf in localfilesCurrent)
             {
                 List<GitFile> filter1 = gitfiles.Where(g => g.name == lf.name).ToList();
 
@@ -131,7 +131,7 @@ namespace IxsaTra
                         Log.Warning("File(" + lf.name + ") doesnt has the right size redownloading");
                     }
 
-                    lf.setGitFille(gitfile);
+                    lf.setGitFile(gitfile);
                     lf.setSHA(gitfile.sha);
                 }
                 else if (filter1.Count == 0)
@@ -144,8 +144,8 @@ namespace IxsaTra
             up += DownloadList(ignore);
             up += UpdateList(ignore);
 
-            locafilesCurrent = getLocalFiles();
-            foreach (LocalFile lf in locafilesCurrent)
+            localfilesCurrent = getLocalFiles();
+            foreach (LocalFile lf in localfilesCurrent)
             {
                 List<GitFile> matches = gitfiles.Where(gf => gf.name == lf.name).ToList();
 
@@ -154,10 +154,10 @@ namespace IxsaTra
             }
 
 
-            Log.Info("Updated " + locafilesCurrent.Count + " SHA's");
+            Log.Info("Updated " + localfilesCurrent.Count + " SHA's");
 
 
-            saveManifest(locafilesCurrent);
+            saveManifest(localfilesCurrent);
 
             return up;
 
@@ -176,7 +176,7 @@ namespace IxsaTra
                 if (System.IO.File.Exists(lf.path))
                 {
                     System.IO.File.Delete(lf.path);
-                    locafilesCurrent.RemoveAll(f => f.path == lf.path);
+                    localfilesCurrent.RemoveAll(f => f.path == lf.path);
                     Log.File("Deleted: " + lf.path);
                 }
                 else
@@ -200,7 +200,7 @@ namespace IxsaTra
                 if (File.Exists(lf.path))
                 {
                     File.Delete(lf.path);
-                    locafilesCurrent.RemoveAll(f => f.path == lf.path);
+                    localfilesCurrent.RemoveAll(f => f.path == lf.path);
 
                 }
                 else
@@ -214,10 +214,10 @@ namespace IxsaTra
 
 
                 LocalFile nLF = new LocalFile(directorypath + Path.GetFileName(gitfile.path), Path.GetFileName(gitfile.path));
-                nLF.setGitFille(gitfile);
+                nLF.setGitFile(gitfile);
                 nLF.setSHA(gitfile.sha);
 
-                locafilesCurrent.Add(nLF);
+                localfilesCurrent.Add(nLF);
 
 
                 Log.File("Updated: file(" + lf.path + ")");
@@ -243,10 +243,10 @@ namespace IxsaTra
                 Log.File("Downloaded: " + Path.GetFileName(gf.path) + ")");
 
                 LocalFile lf = new LocalFile(directorypath + Path.GetFileName(gf.path), Path.GetFileName(gf.path));
-                lf.setGitFille(gf);
+                lf.setGitFile(gf);
                 lf.setSHA(gf.sha);
 
-                locafilesCurrent.Add(lf);
+                localfilesCurrent.Add(lf);
 
             }
             fetch.Clear();
@@ -269,12 +269,12 @@ namespace IxsaTra
 
 
 
-            List<LocalFile> locafilesMani = null;
+            List<LocalFile> localfilesMani = null;
             if (File.Exists(manipath))
             {
                 FileManipulator fileManipulator = new FileManipulator();
                 fileManipulator.loadFromFile(manipath);
-                locafilesMani = new List<LocalFile>();
+                localfilesMani = new List<LocalFile>();
                 int writefiles = fileManipulator.ReadInt(true);
                 for (int j = 0; j < writefiles; j++)
                 {
@@ -291,7 +291,7 @@ namespace IxsaTra
                     lf.setSHA(sha);
 
 
-                    locafilesMani.Add(lf);
+                    localfilesMani.Add(lf);
 
                 }
             }
@@ -299,7 +299,7 @@ namespace IxsaTra
             {
                 Log.Debug("NO MANIFEST");
             }
-            return locafilesMani;
+            return localfilesMani;
         }
         public void saveManifest(List<LocalFile> files)
         {
