@@ -57,11 +57,11 @@ namespace IxsaTra
                     }
                 }
 
-                foreach (LocalFile g in localfilesCurrent)
+                foreach (LocalFile lf in localfilesCurrent)
                 {
-                    if (gitfiles.Where(f => f.name == g.name) == null)
+                    if (gitfiles.Where(f => f.name == lf.name) == null)
                     {
-                        delete.Add(g);
+                        delete.Add(lf);
                     }
                 }
 
@@ -116,12 +116,12 @@ namespace IxsaTra
 
             foreach (LocalFile lf in localfilesCurrent)
             {
-                List<GitFile> filter1 = gitfiles.Where(g => g.name == lf.name).ToList();
+                List<GitFile> matches = gitfiles.Where(g => g.name == lf.name).ToList();
 
-                if (filter1.Count == 1)
+                if (matches.Count == 1)
                 {
                     //Get The right Git file
-                    GitFile gitfile = filter1[0];
+                    GitFile gitfile = matches[0];
 
 
                     if (lf.size != gitfile.size)
@@ -134,7 +134,7 @@ namespace IxsaTra
                     lf.setGitFile(gitfile);
                     lf.setSHA(gitfile.sha);
                 }
-                else if (filter1.Count == 0)
+                else if (matches.Count == 0)
                     delete.Add(lf);
                 else
                     Log.Error("More or less than one gitfiles with the name: " + lf.name);
@@ -275,8 +275,8 @@ namespace IxsaTra
                 FileManipulator fileManipulator = new FileManipulator();
                 fileManipulator.loadFromFile(manipath);
                 localfilesMani = new List<LocalFile>();
-                int writefiles = fileManipulator.ReadInt(true);
-                for (int j = 0; j < writefiles; j++)
+                int fileCount = fileManipulator.ReadInt(true);
+                for (int j = 0; j < fileCount; j++)
                 {
                     string path = fileManipulator.ReadString(true);
                     string name = fileManipulator.ReadString(true);
@@ -306,11 +306,11 @@ namespace IxsaTra
 
             FileManipulator fileManipulator = new FileManipulator();
             fileManipulator.Write(files.Count);
-            foreach (LocalFile g in files)
+            foreach (LocalFile lf in files)
             {
-                fileManipulator.Write(g.path);
-                fileManipulator.Write(g.name);
-                fileManipulator.Write(g.sha);
+                fileManipulator.Write(lf.path);
+                fileManipulator.Write(lf.name);
+                fileManipulator.Write(lf.sha);
             }
 
             fileManipulator.saveToFile(manipath, true);
@@ -336,11 +336,11 @@ namespace IxsaTra
         {
             List<GitFile> ret = new List<GitFile>();
             GitDirectory repo = GitRequest.GetAllFilesInRepository(githubusername, repository);
-            foreach (GitDirectory a in repo.directories)
+            foreach (GitDirectory directory in repo.directories)
             {
-                if (a.path == path)
+                if (directory.path == path)
                 {
-                    ret.AddRange(a.files);
+                    ret.AddRange(directory.files);
                     break;
                 }
             }
